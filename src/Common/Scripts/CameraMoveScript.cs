@@ -18,7 +18,7 @@ namespace Common.Scripts
             cam = GetComponent<Camera>();
         }
         
-        private void FixedUpdate()
+        private void Update()
         {
             Vector3 move = Vector3.zero;
 
