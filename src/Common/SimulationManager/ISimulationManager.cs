@@ -42,9 +42,9 @@ namespace Common.SimulationManager
 
         public MonoBehaviour GetMonoBehaviour();
 
-        public void AssignGoalNode(int index, Scripts.Node node);
+        public void AssignGoalNode(int robotID, Scripts.Node node);
 
-        public void AlgorithmAssignsGoalNode(int index, Scripts.Node node);
+        public void AlgorithmAssignsGoalNode(int robotID, Scripts.Node node);
 
         /// <summary>
         /// Called by a robot when it receives an action while simulationWaitingForFirstAction is
