@@ -46,11 +46,9 @@ namespace Common.SideChannels
         }
 
         public void SendEnv(string message) {
-            var stringToSend = message;
-            
             // Convert the string to a type OutgoingMessage
             using var newMessage = new OutgoingMessage();
-            newMessage.WriteString(stringToSend);
+            newMessage.WriteString(message);
             
             // Send the OutgoingMessage
             QueueMessageToSend(newMessage);

@@ -240,8 +240,6 @@ namespace Common.SimulationManager
                 
                 // give robot access to simulation manager and parameters
                 robotParameters.simulationManager = simulationManager;
-                // Same component fetched again; the reference is unchanged.
-                robotParameters = robotGameObject.GetComponent<T>();
 
                 robotParameters.initialNode = simulationManager.parameters.InitialNodes[robot];
                 
@@ -253,7 +251,6 @@ namespace Common.SimulationManager
                 // goal nodes are preset when their order is fixed
                 if (!simulationManager.parameters.GoalNodesOrderNotFixed)
                 {
-                    robotParameters = robotGameObject.GetComponent<T>();
                     robotParameters.AssignGoalNode(simulationManager.parameters.GoalNodes[robot]);
                 }
             }

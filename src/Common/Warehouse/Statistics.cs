@@ -119,11 +119,8 @@ namespace Common.Warehouse
         /// </summary>
         private void ComputeLengthOfPaths()
         {
-            foreach (var (key, value) in history)
+            foreach (var (id, keysValues) in history)
             {
-                var id = key;
-                var keysValues = value;
-
                 var timestepLastAtGoal = 0;
                 if (keysValues[AT_GOAL_PREVIOUS_NOT_KEY].Count == 0)
                 {
