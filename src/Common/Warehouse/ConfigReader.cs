@@ -20,13 +20,13 @@ namespace Common.Warehouse
         {
             var filePath = Path.Combine(Application.streamingAssetsPath, ConfigPath);
             var text = File.ReadAllText(filePath);
-            var parsedStream = JsonConvert.DeserializeObject<WarehouseParameters>(text);
+            var warehouseParameters = JsonConvert.DeserializeObject<WarehouseParameters>(text);
 
             // The deserializer can return null, for example for a JSON null literal; then
             // validation is skipped and null is returned, which the setup treats as a failed read.
-            parsedStream?.CheckParameterValidity();
+            warehouseParameters?.CheckParameterValidity();
             
-            return parsedStream;
+            return warehouseParameters;
         } 
     }
 }
